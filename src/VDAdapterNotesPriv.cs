@@ -278,7 +278,7 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes
             return result;
         }
 
-        public override Dictionary<string, VDMapping> Mapping { get { return Configuration.Mapping; } }
+        public override Dictionary<string, VDMapping> Mapping { get { return Configuration.Serialize().Mapping; } }
 
 
         public override IVDAdapterAdminConfig GetAdapterConfig()
@@ -415,6 +415,11 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes
             {
                 Log.NotesPriv.LOG_WARNING(ATLogEventType.Warning, nameof(VDAdapterNotesPriv) + "." + nameof(CleanUpNotes) + "()", VDFormatStringWithPrefix.GetStringWithPrefix(m_nameForLog, ex.ToString()));
             }
+        }
+
+        private void logError(Exception a_ex)
+        {
+            Log.NotesPriv.LOG_ERROR(ATLogEventType.Exception, nameof(VDAdapterNotesPriv), VDFormatStringWithPrefix.GetStringWithPrefix(m_nameForLog, a_ex.ToString()));
         }
 
         private void StartIndexWorkerPool()

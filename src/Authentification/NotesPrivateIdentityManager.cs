@@ -78,7 +78,7 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes.Authentification
 			}
 			catch (Exception ex)
 			{
-				Log.NotesPriv.LOG_WARNING(Log.ATLogEventType.Warning, "(Engine)NotesPrivateIdentity.CreateNotesIdentity()", VDFormatStringWithPrefix.GetStringWithPrefix(a_nameForLog, ex.ToString()));
+				Log.NotesPriv.LOG_WARNING(Atlas.Log.ATLogEventType.Warning, "(Engine)NotesPrivateIdentity.CreateNotesIdentity()", VDFormatStringWithPrefix.GetStringWithPrefix(a_nameForLog, ex.ToString()));
 				return null;
 			}
 

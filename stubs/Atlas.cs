@@ -202,20 +202,8 @@ namespace CALBEREL.Atlas.Resource
 
     public class ATResourceString
     {
-        private readonly string m_resourceId;
-        private readonly string m_name;
-        private readonly object[] m_args;
-
         public ATResourceString(string a_resourceId, string a_name, object[] a_args = null)
         {
-            m_resourceId = a_resourceId;
-            m_name = a_name;
-            m_args = a_args;
-        }
-
-        public static implicit operator string(ATResourceString a_string)
-        {
-            return a_string.m_args == null ? ATResourceServices.GetString(a_string.m_resourceId, a_string.m_name) : ATResourceServices.Format(a_string.m_resourceId, a_string.m_name, a_string.m_args);
         }
     }
 }

@@ -46,11 +46,6 @@ namespace CALBEREL.Atlas.VDir.Adapter
         public event Action<VDIndexUserInfoCSPA> OnUserSchedule;
         public event Action<VDPrincipal> OnPopulatePrincipal;
 
-        public IEnumerable<VDIndexUserInfoCSPA> Users
-        {
-            get { return m_users.Values; }
-        }
-
         public void SetConfiguration(object a_adapter, VDPrivateAddressbookIndexConfig a_indexConfig, string a_identityType)
         {
             m_identityType = a_identityType;

@@ -24,6 +24,19 @@ namespace Example
     {
         private static int Main(string[] a_args)
         {
+            try
+            {
+                return Run(a_args);
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine("Error: " + ex.Message);
+                return 1;
+            }
+        }
+
+        private static int Run(string[] a_args)
+        {
             if (a_args.Length > 0)
                 NotesProcessStandIn.DataFile = Path.GetFullPath(a_args[0]);
             if (!File.Exists(NotesProcessStandIn.DataFile))

@@ -177,6 +177,8 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes
         // when Index is also missing.
         if (a_configXml.Element("SpecialConfig") != null)
           element = a_configXml.Element("SpecialConfig");
+        else if (element == null)
+          element = a_configXml;
         item = element.Element("ClassVersion");
         if (item != null)
           ClassVersion = new Version(item.Value);
@@ -190,7 +192,7 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes
         // Errors are logged and swallowed, so any fields already assigned keep their new values.
         Log.NotesPriv.LOG_ERROR("NotesPrivConfiguration.SetConfiguration",
           new ATFormatString("Exception: {0}\r\nStackTrace: {1}\r\nElement: {2}",
-            new object[] { e.ToString(), e.StackTrace, ((element != null) ? element.Name : XName.Get(string.Empty)) }));
+            new object[] { e.ToString(), e.StackTrace, ((element != null) ? element.Name.ToString() : string.Empty) }));
       }
     }
 

@@ -119,6 +119,17 @@ namespace VDirAdapterNotesPriv.Tests
         }
 
         [Fact]
+        public void ConfigXmlWithoutSpecialConfigAndIndexIsReadFromTheRoot()
+        {
+            XElement xml = new XElement("Adapter", new XElement("ClassVersion", "1.0"), new NotesPrivConfig { Password = "pw" }.CreateConfigXml());
+
+            VDAdapterConfigNotesPriv admin = new VDAdapterConfigNotesPriv(null);
+            admin.SetConfiguration(xml);
+
+            Assert.Equal("pw", admin.Config.Password);
+        }
+
+        [Fact]
         public void NotesDBConfigCreatorPrefersTheUsersServer()
         {
             NotesPrivConfig config = new NotesPrivConfig { Password = "pw", Servername = "CN=Main/O=Acme", UserDBFileUseFilter = true, UserDBFileFilter = "Form=\"Person\"", UserDBFileUseView = true, UserDBFileViewname = "Contacts" };

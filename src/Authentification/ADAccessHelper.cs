@@ -16,25 +16,26 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes.Authentification
 			string ret = string.Empty;
 			try
 			{
-				DirectoryEntry de = new DirectoryEntry(string.Format(Ldap_Connect, a_sid));
-
-				PropertyValueCollection prop = de.Properties[Attribute_Mail];
-				if (prop != null)
+				using (DirectoryEntry de = new DirectoryEntry(string.Format(Ldap_Connect, a_sid)))
 				{
-					if (prop.Value != null)
+					PropertyValueCollection prop = de.Properties[Attribute_Mail];
+					if (prop != null)
 					{
-						// A single-valued attribute comes back as a string, a multi-valued one as
-						// an object array; only the first entry of an array is used.
-						if (prop.Value is string)
+						if (prop.Value != null)
 						{
-							ret = prop.Value.ToString();
-						}
-						else if (prop.Value is object[])
-						{
-							object[] oVal = (object[])prop.Value;
-							if (oVal.Length > 0)
+							// A single-valued attribute comes back as a string, a multi-valued one as
+							// an object array; only the first entry of an array is used.
+							if (prop.Value is string)
 							{
-								ret = oVal[0].ToString();
+								ret = prop.Value.ToString();
+							}
+							else if (prop.Value is object[])
+							{
+								object[] oVal = (object[])prop.Value;
+								if (oVal.Length > 0)
+								{
+									ret = oVal[0].ToString();
+								}
 							}
 						}
 					}

@@ -214,7 +214,7 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes
             identityNotes = createNotesIdentity(a_principal);
             if (identityNotes != null)
             {
-                a_principal.AddIdentity((IVDIdentity)identityNotes);
+                a_principal.AddIdentity(identityNotes);
                 if (isDebugEnabled)
                 {
                     string text = "private notes identity created (" + (identityNotes.Id ?? "null") + ").";

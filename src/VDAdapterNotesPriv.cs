@@ -234,7 +234,7 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes
         /// </summary>
         public override VDPrincipal CreateNewPrincipalForSearch(VDPrincipal a_principalBase)
         {
-            VDPrincipal vDPrincipal = new VDPrincipal();
+            VDPrincipal principal = new VDPrincipal();
 
             bool isDebugEnabled = Log.NotesPriv.IsDebugEnabled;
             if (isDebugEnabled)
@@ -251,7 +251,7 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes
 
             if (identityNotes != null)
             {
-                vDPrincipal.AddIdentity(identityNotes);
+                principal.AddIdentity(identityNotes);
                 if (isDebugEnabled)
                 {
                     string text = "private notes identity created (" + (identityNotes.Id ?? "null") + ").";
@@ -263,7 +263,7 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes
                 Log.NotesPriv.WARNING(VDFormatStringWithPrefix.GetStringWithPrefix(m_nameForLog, "Engine." + nameof(CreateNewPrincipalForSearch) + ": No user information!"));
             }
 
-            return vDPrincipal;
+            return principal;
         }
 
         public override List<IVDSearchWorker> GetRunningIndexScanSearchWorkers()
@@ -499,7 +499,7 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes
         {
             try
             {
-                VDPrincipal vDPrincipal = new VDPrincipal();
+                VDPrincipal principal = new VDPrincipal();
                 if (a_userInfo != null)
                 {
                     Log.NotesPriv.TRACE(VDFormatStringWithPrefix.GetStringWithPrefix(m_nameForLog, "CreateSearchRequestForIndex: " + a_userInfo.UserId));
@@ -507,7 +507,7 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes
                     // user id, so no lookup through the identity manager is needed. When no user
                     // info is given, the request gets an empty principal.
                     NotesPrivateIdentity identity = new NotesPrivateIdentity(a_userInfo.UserId, true);
-                    vDPrincipal.AddIdentity(identity);
+                    principal.AddIdentity(identity);
                 }
                 else
                 {
@@ -517,7 +517,7 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes
                 // The base request is built first and then its principal is replaced, so any
                 // principal the base set is overwritten.
                 RfcSearchRequest searchRequestForIndex = base.CreateSearchRequestForIndex();
-                searchRequestForIndex.Principal = vDPrincipal;
+                searchRequestForIndex.Principal = principal;
                 return searchRequestForIndex;
             }
             catch (Exception ex)

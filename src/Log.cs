@@ -25,7 +25,7 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes
 					{
 						if (m_logging == null)
 						{
-							m_logging = new ATLoggingEx("VDir", "NotesPriv");
+							m_logging = new ATLoggingEx("VDir", NotesPrivDefines.LogCategory);
 						}
 					}
 				}

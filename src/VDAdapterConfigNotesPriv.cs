@@ -39,7 +39,7 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes
     }
 
     public VDAdapterConfigNotesPriv(IVDVirtualDirectory a_vd, VDAdapterSerial a_adapterSerial, object a_callbackObject)
-      : base(a_vd, a_adapterSerial, "VDirAdapterNotesPrivProcess.exe", a_callbackObject, Log.NotesPriv)
+      : base(a_vd, a_adapterSerial, NotesPrivDefines.ExternalProcessFile, a_callbackObject, Log.NotesPriv)
     {
       // Works on a deserialized copy. GetConfiguration serializes it again, so callers get a
       // snapshot.

@@ -34,7 +34,7 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes
         public NotesPrivConfiguration Configuration { get; private set; }
 
         public VDAdapterNotesPriv(IVDVirtualDirectory a_vd) :
-            base(a_vd, Log.NotesPriv, "VDirAdapterNotesPrivProcess.exe")
+            base(a_vd, Log.NotesPriv, NotesPrivDefines.ExternalProcessFile)
         {
             m_identityManager = new NotesPrivateIdentityManager();
             m_nameForLog = string.Empty;
@@ -42,7 +42,7 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes
         #endregion
 
         #region identity type
-        private string UserIdentityType { get { return "NotesPrivateIdentity"; } }
+        private string UserIdentityType { get { return NotesPrivateIdentity.IdentityType; } }
         #endregion      
 
         #region IVDAdapterEngine Implementierung

@@ -63,9 +63,9 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes.Authentification
 			{
 				// An identity already attached to the principal is reused instead of looking the
 				// mail up again.
-				if (a_principalBase.ContainsIdentity("NotesPrivateIdentity"))
+				if (a_principalBase.ContainsIdentity(NotesPrivateIdentity.IdentityType))
 				{
-					return a_principalBase.GetIdentity("NotesPrivateIdentity");
+					return a_principalBase.GetIdentity(NotesPrivateIdentity.IdentityType);
 				}
 
 				var mail = m_cachedMailPrivateIdenityManager.GetMailIdentity(a_principalBase);
